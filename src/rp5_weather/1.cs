@@ -154,6 +154,8 @@ namespace Dbasic
 					if (System.Environment.OSVersion.Platform != System.PlatformID.WinCE)
 						cPPC = "false";
 				}
+				else if (b4pdir.StartsWith("file:"))
+					b4pdir = b4pdir.Remove(0, 5);
 				var__main_args = args;
 				initialize();
 				_globals();
