@@ -545,7 +545,7 @@ namespace Dbasic
 								dayName = "вс ";
 								break;
 						}
-						dayOfMonth = Other.SubString(date, 7, 2);
+						dayOfMonth = Other.SubString(date, date.IndexOf(" ",0) - 2, 2);
 						switch (Other.SubString(date, 5, 2).Replace("-", ""))
 						{
 							case "1":
