@@ -64,6 +64,7 @@ public class JobTests
 			if (Application.OpenForms.Count == 0)
 				return;
 			Form box = Application.OpenForms[0];
+			// Mono's message box keeps its text in msgbox_text.
 			shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
 			box.Close();
 		};

@@ -31,7 +31,7 @@ namespace Rp5ru
 				{
 					StreamReader reader = new StreamReader(stream, Encoding.ASCII);
 					string[] request = reader.ReadLine().Split(' ');
-					while (reader.ReadLine() != "")
+					while (!string.IsNullOrEmpty(reader.ReadLine()))
 					{
 					}
 					Match station = Regex.Match(request[1], @"^http://rp5\.ru/xml/(\d+)/ru$");
