@@ -2,7 +2,6 @@
 // only the members it calls, compiled into rp5weather.exe beside it.
 using System;
 using System.Collections;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
