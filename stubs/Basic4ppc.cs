@@ -1,4 +1,4 @@
-// Stand-in for the Basic4ppc runtime types that b4p (src/rp5_weather/1.cs) uses:
+// Stand-in for the Basic4ppc runtime types that b4p (src/rp5_weather/b4p.cs) uses:
 // only the members it calls, compiled into rp5weather.exe beside it.
 using System;
 using System.Collections;
