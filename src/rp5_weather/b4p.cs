@@ -249,9 +249,8 @@ namespace Dbasic
 					txb1=1;
 					Cursor.Current = bool.Parse("true".ToLower(cul))?Cursors.WaitCursor:Cursors.Default;
 					htStreams.Add("_main_c1",new CStreamReader(Path.Combine(b4pdir,"id.txt"),Encoding.UTF8));
-					string line = ((StreamReader)htStreams["_main_c1"]).ReadLine();
-					id = line;
-					url = String.Concat("http://rp5.ru/xml/",(line==null?"@eof@":id),"/ru");
+					id = ((StreamReader)htStreams["_main_c1"]).ReadLine();
+					url = String.Concat("http://rp5.ru/xml/",(id==null?"@eof@":id),"/ru");
 					if (htStreams.Contains("_main_c1"))
 					{
 						((IStream)htStreams["_main_c1"]).Close();
@@ -327,7 +326,7 @@ namespace Dbasic
 					dateStart = var__main_temp.IndexOf("<point_date_time>",(int)(double.Parse(end==""?"0":end,cul))).ToString(cul);
 					dateEnd = var__main_temp.IndexOf("</point_date_time>",(int)(double.Parse(dateStart==""?"0":dateStart,cul))).ToString(cul);
 					var__main_weather[0,1] = Other.SubString(var__main_temp, (int)(double.Parse(dateStart==""?"0":dateStart,cul) + 17), (int)(double.Parse(dateEnd==""?"0":dateEnd,cul) - double.Parse(dateStart==""?"0":dateStart, cul) - 17));
-					var__main_temp = Other.SubString(var__main_temp, (int)(var__main_temp.IndexOf("<time_step>",0)), (int)(var__main_temp.Length - var__main_temp.IndexOf("<time_step>",0) + 1));
+					var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("<time_step>",0), var__main_temp.Length - var__main_temp.IndexOf("<time_step>",0) + 1);
 					i = "0";
 					txb2 = 3;
 					txb3 = double.Parse(i,cul);
@@ -366,7 +365,7 @@ namespace Dbasic
 						start = var__main_temp.IndexOf("<drops>",0).ToString(cul);
 						end = var__main_temp.IndexOf("</drops>",(int)(double.Parse(start==""?"0":start,cul))).ToString(cul);
 						var__main_weather[(int)double.Parse(i==""?"0":i,cul),12] = Other.SubString(var__main_temp, (int)(double.Parse(start==""?"0":start,cul) + 7), (int)(double.Parse(end==""?"0":end,cul) - double.Parse(start==""?"0":start, cul) - 7));
-						var__main_temp = Other.SubString(var__main_temp, (int)(var__main_temp.IndexOf("</timestep>",5)), (int)(var__main_temp.Length - var__main_temp.IndexOf("</timestep>",5) + 1));
+						var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("</timestep>",5), var__main_temp.Length - var__main_temp.IndexOf("</timestep>",5) + 1);
 						txb3 = txb3 + 1;
 						i = txb3.ToString(cul);
 					}
