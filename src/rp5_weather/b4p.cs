@@ -233,7 +233,7 @@ namespace Dbasic
 			{
 				string url = "";
 				string id = "";
-				int txb1=0;
+				int errorStep=0;
 				try
 				{
 					if (err__main_update>0)
@@ -246,7 +246,7 @@ namespace Dbasic
 							return "";
 						}
 					}
-					txb1=1;
+					errorStep=1;
 					Cursor.Current = bool.Parse("true".ToLower(cul))?Cursors.WaitCursor:Cursors.Default;
 					htStreams.Add("_main_c1",new CStreamReader(Path.Combine(b4pdir,"id.txt"),Encoding.UTF8));
 					id = ((StreamReader)htStreams["_main_c1"]).ReadLine();
@@ -277,10 +277,10 @@ namespace Dbasic
 				}
 				catch (Exception ex)
 				{
-					if (txb1>0)
+					if (errorStep>0)
 					{
 						lastError=ex;
-						err__main_update = txb1;
+						err__main_update = errorStep;
 						localVars = new string[]{url, id};
 						return __main_update();
 					}
@@ -301,9 +301,9 @@ namespace Dbasic
 				string dateEnd = "";
 				string end = "";
 				string dateStart = "";
-				int txb1=0;
-				double txb2;
-				double txb3;
+				int errorStep=0;
+				double lastRow;
+				double rowCounter;
 				try
 				{
 					if (err__main_parse>0)
@@ -319,7 +319,7 @@ namespace Dbasic
 							return "";
 						}
 					}
-					txb1=1;
+					errorStep=1;
 					start = var__main_temp.IndexOf("<point_name>",0).ToString(cul);
 					end = var__main_temp.IndexOf("</point_name>",(int)(double.Parse(start==""?"0":start,cul))).ToString(cul);
 					var__main_weather[0,0] = Other.SubString(var__main_temp, (int)(double.Parse(start==""?"0":start,cul) + 12), (int)(double.Parse(end==""?"0":end,cul) - double.Parse(start==""?"0":start, cul) - 12));
@@ -328,9 +328,9 @@ namespace Dbasic
 					var__main_weather[0,1] = Other.SubString(var__main_temp, (int)(double.Parse(dateStart==""?"0":dateStart,cul) + 17), (int)(double.Parse(dateEnd==""?"0":dateEnd,cul) - double.Parse(dateStart==""?"0":dateStart, cul) - 17));
 					var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("<time_step>",0), var__main_temp.Length - var__main_temp.IndexOf("<time_step>",0) + 1);
 					i = "0";
-					txb2 = 3;
-					txb3 = double.Parse(i,cul);
-					while (txb3<=txb2)
+					lastRow = 3;
+					rowCounter = double.Parse(i,cul);
+					while (rowCounter<=lastRow)
 					{
 						start = var__main_temp.IndexOf("<datetime>",0).ToString(cul);
 						end = var__main_temp.IndexOf("</datetime>",(int)(double.Parse(start==""?"0":start,cul))).ToString(cul);
@@ -366,17 +366,17 @@ namespace Dbasic
 						end = var__main_temp.IndexOf("</drops>",(int)(double.Parse(start==""?"0":start,cul))).ToString(cul);
 						var__main_weather[(int)double.Parse(i==""?"0":i,cul),12] = Other.SubString(var__main_temp, (int)(double.Parse(start==""?"0":start,cul) + 7), (int)(double.Parse(end==""?"0":end,cul) - double.Parse(start==""?"0":start, cul) - 7));
 						var__main_temp = Other.SubString(var__main_temp, var__main_temp.IndexOf("</timestep>",5), var__main_temp.Length - var__main_temp.IndexOf("</timestep>",5) + 1);
-						txb3 = txb3 + 1;
-						i = txb3.ToString(cul);
+						rowCounter = rowCounter + 1;
+						i = rowCounter.ToString(cul);
 					}
 					return "";
 				}
 				catch (Exception ex)
 				{
-					if (txb1>0)
+					if (errorStep>0)
 					{
 						lastError=ex;
-						err__main_parse = txb1;
+						err__main_parse = errorStep;
 						localVars = new string[]{i, start, dateEnd, end, dateStart};
 						return __main_parse();
 					}
@@ -403,14 +403,14 @@ namespace Dbasic
 				string monthName = "";
 				string fallsText = "";
 				string cloudText = "";
-				double txb2;
-				double txb3;
+				double lastRow;
+				double rowCounter;
 				try
 				{
 					i = "0";
-					txb2 = 3;
-					txb3 = double.Parse(i,cul);
-					while (txb3<=txb2)
+					lastRow = 3;
+					rowCounter = double.Parse(i,cul);
+					while (rowCounter<=lastRow)
 					{
 						int row = (int)double.Parse(i==""?"0":i,cul);
 						string page = "Software\\Microsoft\\CHome\\rp5weather\\Page" + (row + 1).ToString(cul);
@@ -630,8 +630,8 @@ namespace Dbasic
 						__main_registry.SetStringValue(page,"wind","Ветер " + (var__main_weather[row,10]==null?"":var__main_weather[row,10]) + " м/с " + (var__main_weather[row,9]==null?"":var__main_weather[row,9]));
 						__main_registry.SetStringValue("Software\\Microsoft\\CHome\\rp5weather\\CondensedPage","PluginLabel","rp5weather");
 						__main_registry.SetDWordValue("Software\\Microsoft\\CHome\\rp5weather","Updated",row);
-						txb3 = txb3 + 1;
-						i = txb3.ToString(cul);
+						rowCounter = rowCounter + 1;
+						i = rowCounter.ToString(cul);
 					}
 					return "";
 				}
